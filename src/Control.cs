@@ -320,8 +320,8 @@ public class Control : MonoBehaviour
                 if (currentBlockStatus[1].ToString() == "9")
                 {
                     // Zero-length casts test the target cell points a quarter cell up and right of
-                    // each cell center for static cells. The piece moves only when all three are
-                    // free, but the state name moves on either way.
+                    // each cell center for static cells. The piece moves, and the state name moves
+                    // on, only when all three are free.
                     RaycastHit2D hit1 = Physics2D.Raycast(center + new Vector3(0, -0.66f, 0) + new Vector3(0.25f, 0.25f, 0), new Vector2(-0.5f, -0.5f), 0, LayerMask.GetMask("Static"));
                     RaycastHit2D hit2 = Physics2D.Raycast(center + new Vector3(0, +1.32F, 0) + new Vector3(0.25f, 0.25f, 0), new Vector2(-0.5f, -0.5f), 0, LayerMask.GetMask("Static"));
                     RaycastHit2D hit3 = Physics2D.Raycast(center + new Vector3(0, +0.66F, 0) + new Vector3(0.25f, 0.25f, 0), new Vector2(-0.5f, -0.5f), 0, LayerMask.GetMask("Static"));
@@ -330,8 +330,8 @@ public class Control : MonoBehaviour
                         controlBlocks.transform.GetChild(0).transform.position = center + new Vector3(0, +0.66f, 0);
                         controlBlocks.transform.GetChild(2).transform.position = center + new Vector3(0, 1.32f, 0);
                         controlBlocks.transform.GetChild(3).transform.position = center + new Vector3(0, -0.66f, 0);
+                        controlBlocks.transform.GetChild(0).transform.gameObject.name = "G8";
                     }
-                    controlBlocks.transform.GetChild(0).transform.gameObject.name = "G8";
                 }
                 else if (currentBlockStatus[1].ToString() == "8")
                 {
@@ -343,8 +343,8 @@ public class Control : MonoBehaviour
                         controlBlocks.transform.GetChild(0).transform.position = center + new Vector3(0.66f, 0, 0);
                         controlBlocks.transform.GetChild(2).transform.position = center + new Vector3(1.32f, 0, 0);
                         controlBlocks.transform.GetChild(3).transform.position = center + new Vector3(-0.66f, 0, 0);
+                        controlBlocks.transform.GetChild(0).transform.gameObject.name = "G7";
                     }
-                    controlBlocks.transform.GetChild(0).transform.gameObject.name = "G7";
                 }
                 else if (currentBlockStatus[1].ToString() == "7")
                 {
@@ -356,8 +356,8 @@ public class Control : MonoBehaviour
                         controlBlocks.transform.GetChild(0).transform.position = center + new Vector3(0, -0.66f, 0);
                         controlBlocks.transform.GetChild(2).transform.position = center + new Vector3(0, -1.32f, 0);
                         controlBlocks.transform.GetChild(3).transform.position = center + new Vector3(0, 0.66f, 0);
+                        controlBlocks.transform.GetChild(0).transform.gameObject.name = "G0";
                     }
-                    controlBlocks.transform.GetChild(0).transform.gameObject.name = "G0";
                 }
                 else
                 {
@@ -369,8 +369,8 @@ public class Control : MonoBehaviour
                         controlBlocks.transform.GetChild(0).transform.position = center + new Vector3(-0.66f, 0, 0);
                         controlBlocks.transform.GetChild(2).transform.position = center + new Vector3(-1.32f, 0, 0);
                         controlBlocks.transform.GetChild(3).transform.position = center + new Vector3(0.66f, 0, 0);
+                        controlBlocks.transform.GetChild(0).transform.gameObject.name = "G9";
                     }
-                    controlBlocks.transform.GetChild(0).transform.gameObject.name = "G9";
                 }
 
                 // After a G rotation, the whole piece is pushed back inside the walls or below the
