@@ -558,8 +558,8 @@ public class Control : MonoBehaviour
         }
 
         // Hard drop: the piece falls one cell at a time, at most 20 rows in a single frame, until
-        // a cell finds a layer 7 object directly below. This cast has no layer mask, so the result
-        // depends on the hit object's layer.
+        // a cell finds a layer 7 object directly below. The "Static" mask keeps the cast from
+        // stopping at the cell's own collider.
         if (Down)
         {
             for (int i = 0; i < 20; i++)
@@ -567,7 +567,7 @@ public class Control : MonoBehaviour
                 foreach (Transform controlBlock in controlBlocks.transform)
                 {
                     #region
-                    RaycastHit2D hit = Physics2D.Raycast(controlBlock.transform.position, Vector2.down, 0.66f);
+                    RaycastHit2D hit = Physics2D.Raycast(controlBlock.transform.position, Vector2.down, 0.66f, LayerMask.GetMask("Static"));
                     #endregion
 
                     if (hit&&hit.transform.gameObject.layer==7)

@@ -38,7 +38,7 @@ namespace UnityEngine
         /// <summary>
         /// The nearest hit; a box that holds the origin is hit at distance 0.
         /// </summary>
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask = -1)
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             return RaycastAll(origin, direction, distance, layerMask).FirstOrDefault();
         }
