@@ -73,11 +73,18 @@ public static class Program
         Console.WriteLine(string.Join(" | ", texts.Where(text => text.gameObject.activeInHierarchy).Select(text => text.text)));
         Console.WriteLine("next: " + control.next1.sprite?.name + " " + control.next2.sprite?.name + " " + control.next3.sprite?.name);
 
-        // Static cells are drawn as #, falling cells as @.
+        Console.WriteLine(string.Join(Environment.NewLine, Board().Select(row => "|" + row + "|")));
+    }
+
+    /// <summary>
+    /// The 21 rows of the board, top first: static cells as #, falling cells as @.
+    /// </summary>
+    public static string[] Board()
+    {
         StringBuilder[] board = Enumerable.Range(0, 21).Select(i => new StringBuilder("..........")).ToArray();
-        Draw(board, control.staticBlocks.transform, '#');
-        Draw(board, control.controlBlocks.transform, '@');
-        Console.WriteLine(string.Join(Environment.NewLine, board.Select(row => "|" + row + "|")));
+        Draw(board, GameScene.control.staticBlocks.transform, '#');
+        Draw(board, GameScene.control.controlBlocks.transform, '@');
+        return board.Select(row => row.ToString()).ToArray();
     }
 
     static void Draw(StringBuilder[] board, Transform cells, char mark)
