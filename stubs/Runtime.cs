@@ -87,7 +87,7 @@ namespace UnityEngine
             get
             {
                 return Environment.GetEnvironmentVariable("PLAYERPREFS_FILE")
-                    ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "blockgame-playerprefs.txt");
+                    ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "blockgame-playerprefs.txt");
             }
         }
 
