@@ -36,21 +36,18 @@ public static class Program
                 {
                     GameScene.control.Restart();
                 }
-                else if (words[0] == "wait")
-                {
-                    for (int i = 0; i < frames; i++)
-                    {
-                        Engine.Frame();
-                    }
-                }
                 else
                 {
+                    string[] keys = words[0] == "wait" ? new string[0] : new[] { words[0] };
                     for (int i = 0; i < frames; i++)
                     {
-                        Engine.Frame(words[0]);
+                        Engine.Frame(keys);
                     }
-                    // The key is let go at the end of the line.
-                    Engine.Frame();
+                    if (keys.Length > 0)
+                    {
+                        // The key is let go at the end of the line.
+                        Engine.Frame();
+                    }
                 }
             }
             catch (ArgumentException e)
