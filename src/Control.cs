@@ -218,12 +218,8 @@ public class Control : MonoBehaviour
         if (Input.GetKey(KeyCode.LeftArrow))
         {
             LeftPressed++;
-            if (LeftPressed < Pressed)
-            {
-                return;
-            }
-
-            if (Pressed == 4)
+            bool canMove = LeftPressed >= Pressed;
+            if (canMove && Pressed == 4)
             {
                 Pressed = 8;
             }
@@ -232,31 +228,30 @@ public class Control : MonoBehaviour
             {
                 if (Physics2D.Raycast(controlBlock.transform.position, Vector2.left, 0.66f, LayerMask.GetMask("Static")))
                 {
-                   return;
+                   canMove = false;
                 }
                 else if (controlBlock.transform.position.x < -3.615f+1)
                 {
-                    return;
+                    canMove = false;
                 }
             }
 
-            foreach (Transform controlBlock in controlBlocks.transform)
+            if (canMove)
             {
-                controlBlock.transform.position += Vector3.left * 0.66f;
-                UpdateCenter();
-            }
+                foreach (Transform controlBlock in controlBlocks.transform)
+                {
+                    controlBlock.transform.position += Vector3.left * 0.66f;
+                    UpdateCenter();
+                }
 
-            LeftPressed = 0;
+                LeftPressed = 0;
+            }
         }
             else if (Input.GetKey(KeyCode.RightArrow))
             {
                 RightPressed++;
-                if (RightPressed < Pressed)
-                {
-                    return;
-                }
-
-                if (Pressed == 4)
+                bool canMove = RightPressed >= Pressed;
+                if (canMove && Pressed == 4)
                 {
                     Pressed = 8;
                 }
@@ -265,19 +260,22 @@ public class Control : MonoBehaviour
                 {
                     if (Physics2D.Raycast(controlBlock.transform.position, Vector2.right, 0.66f, LayerMask.GetMask("Static")))
                     {
-                        return;
+                        canMove = false;
                     }
                     else if (controlBlock.transform.position.x > 3.6f-1)
                     {
-                        return;
+                        canMove = false;
                     }
                 }
-                foreach (Transform controlBlock in controlBlocks.transform)
+                if (canMove)
                 {
-                    controlBlock.transform.position += Vector3.right * 0.66f;
-                    UpdateCenter();
+                    foreach (Transform controlBlock in controlBlocks.transform)
+                    {
+                        controlBlock.transform.position += Vector3.right * 0.66f;
+                        UpdateCenter();
+                    }
+                    RightPressed = 0;
                 }
-                RightPressed = 0;
             }
             else
             {
@@ -290,18 +288,17 @@ public class Control : MonoBehaviour
             if (controlBlocks.transform.childCount > 0)
             {
                 DownPressed++;
-                if (DownPressed < 3)
+                if (DownPressed >= 3)
                 {
-                    return;
+                    timeCount = Speed + 1;
+                    DownPressed = 0;
                 }
-                timeCount = Speed + 1;
-                DownPressed = 0;
             }
         }
         // The first letter of child 0's name picks the rotation rule. "R" pieces do not rotate.
         // "G" pieces step through four fixed states named G9, G8, G7 and G0. All others rotate
         // around child 1.
-        if (Input.GetKeyDown(KeyCode.UpArrow))
+        if (Input.GetKeyDown(KeyCode.UpArrow) && controlBlocks.transform.childCount > 0)
         {
             string currentBlockStatus="";
 

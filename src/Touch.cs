@@ -17,7 +17,7 @@ public class Touch : MonoBehaviour
 
         // Casts diagonally across this cell, from its lower left corner towards the upper right,
         // to find objects on the Default layer.
-        RaycastHit2D hit= Physics2D.Raycast(transform.position + new Vector3(-0.25f, -0.25f), new Vector2(1, 1), 0.5f, LayerMask.GetMask("Default"));
+        RaycastHit2D hit= Physics2D.Raycast(transform.position + new Vector3(-0.25f, -0.25f), new Vector2(1, 1), (new Vector2(1, 1)*0.5f).magnitude, LayerMask.GetMask("Default"));
         Debug.DrawRay(transform.position + new Vector3(-0.25f, -0.25f), new Vector2(1, 1)*0.5f);
         if (hit)
         {

@@ -29,6 +29,8 @@ public class GameTests : IDisposable
     public void Dispose()
     {
         File.Delete(prefs);
+        // Lets go of the keys held in the test's last frame, so the next test's first press counts.
+        Input.Hold(new string[0]);
     }
 
     static void Frames(int count, params string[] keys)
@@ -149,7 +151,7 @@ public class GameTests : IDisposable
     [Fact]
     public void ArrowsRepeatEveryEightFramesAndStopAtStaticCellsAndWalls()
     {
-        Begin(Square);
+        Begin(Square, T);
         for (int row = 0; row < 21; row++)
         {
             Place(row, 2);
@@ -166,6 +168,16 @@ public class GameTests : IDisposable
         Assert.Equal(5, Falling().Min(cell => cell.column));
         Frames(40, "right");
         Assert.Equal(8, Falling().Min(cell => cell.column));
+
+        // A held arrow, blocked or not yet due, lets space and up through.
+        Frames(1, "right", "space");
+        Assert.Equal(new[] { (8, 19), (9, 19), (8, 20), (9, 20) }, Cells('#').Where(cell => cell.column > 2));
+        Frames(5);
+        Frames(1, "left", "up");
+        Assert.Equal(3, Falling().Select(cell => cell.row).Distinct().Count());
+        Frames(1, "right");
+        Frames(1, "right", "up");
+        Assert.Equal(2, Falling().Select(cell => cell.row).Distinct().Count());
     }
 
     [Fact]
@@ -174,6 +186,10 @@ public class GameTests : IDisposable
         Begin(Square);
         Frames(15, "down");
         Assert.Equal(5, Falling().Max(cell => cell.row));
+
+        // Space still drops the piece between the held arrow's steps.
+        Frames(1, "down", "space");
+        Assert.Equal(new[] { (4, 19), (5, 19), (4, 20), (5, 20) }, Cells('#'));
     }
 
     string LongState
