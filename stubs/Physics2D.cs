@@ -48,7 +48,7 @@ namespace UnityEngine
         /// </summary>
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
-            float length = (float)Math.Sqrt(direction.x * direction.x + direction.y * direction.y);
+            float length = direction.magnitude;
             List<RaycastHit2D> hits = new List<RaycastHit2D>();
             foreach (GameObject obj in Engine.objects)
             {
