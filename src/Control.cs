@@ -378,27 +378,21 @@ public class Control : MonoBehaviour
                     {
                         foreach (Transform controlBlock2 in controlBlocks.transform)
                         {
-                            #region
                             controlBlock2.transform.position += Vector3.right * 0.66f;
-                            #endregion
                         }
                     }
                     if (controlBlock.transform.position.x > 3.6f)
                     {
                         foreach (Transform controlBlock2 in controlBlocks.transform)
                         {
-                            #region
                             controlBlock2.transform.position += Vector3.left * 0.66f;
-                            #endregion
                         }
                     }
                     else if (controlBlock.transform.position.y > 6.785f)
                     {
                         foreach (Transform controlBlock2 in controlBlocks.transform)
                         {
-                            #region
                             controlBlock2.transform.position += Vector3.down * 0.66f;
-                            #endregion
                         }
                         UpdateCenter();
                     }
@@ -411,8 +405,6 @@ public class Control : MonoBehaviour
             foreach (Transform controlBlock in controlBlocks.transform)
             {
                 Vector3 controlBlockVector= controlBlock.transform.position;
-
-                #region
 
                 // Rotating a cell by 90 degrees around center is done by up to two 0.66 steps
                 // along the edges of the square around center. Example: a cell 0.66 above center
@@ -434,9 +426,7 @@ public class Control : MonoBehaviour
                 {
                     controlBlockVector += Vector3.down * 0.66f;
                 }
-                #endregion
 
-                #region
                 if (controlBlockVector.x < center.x + 0.6f && controlBlockVector.y > center.y + 0.6f)
                 {
                     controlBlockVector += Vector3.right * 0.66f;
@@ -453,7 +443,6 @@ public class Control : MonoBehaviour
                 {
                     controlBlockVector += Vector3.down * 0.66f;
                 }
-                #endregion
 
                 // A diagonal cast of length 0.5 across the target cell finds any static cell that
                 // overlaps it.
@@ -471,7 +460,22 @@ public class Control : MonoBehaviour
                 {
                     Vector3 controlBlockVector=controlBlock.transform.position;
 
-                    #region
+                    if (controlBlock.transform.position.x < center.x + 0.6f && controlBlock.transform.position.y > center.y + 0.6f)
+                    {
+                        controlBlock.transform.position += Vector3.right * 0.66f;
+                    }
+                    else if (controlBlock.transform.position.x > center.x - 0.6f && controlBlock.transform.position.y < center.y - 0.6f)
+                    {
+                        controlBlock.transform.position += Vector3.left * 0.66f;
+                    }
+                    else if (controlBlock.transform.position.x < center.x - 0.5f && controlBlock.transform.position.y < center.y + 0.6f)
+                    {
+                        controlBlock.transform.position += Vector3.up * 0.66f;
+                    }
+                    else if (controlBlock.transform.position.x > center.x + 0.5f && controlBlock.transform.position.y > center.y - 0.6f)
+                    {
+                        controlBlock.transform.position += Vector3.down * 0.66f;
+                    }
 
                     if (controlBlock.transform.position.x < center.x + 0.6f && controlBlock.transform.position.y > center.y + 0.6f)
                     {
@@ -489,26 +493,6 @@ public class Control : MonoBehaviour
                     {
                         controlBlock.transform.position += Vector3.down * 0.66f;
                     }
-                    #endregion
-
-                    #region
-                    if (controlBlock.transform.position.x < center.x + 0.6f && controlBlock.transform.position.y > center.y + 0.6f)
-                    {
-                        controlBlock.transform.position += Vector3.right * 0.66f;
-                    }
-                    else if (controlBlock.transform.position.x > center.x - 0.6f && controlBlock.transform.position.y < center.y - 0.6f)
-                    {
-                        controlBlock.transform.position += Vector3.left * 0.66f;
-                    }
-                    else if (controlBlock.transform.position.x < center.x - 0.5f && controlBlock.transform.position.y < center.y + 0.6f)
-                    {
-                        controlBlock.transform.position += Vector3.up * 0.66f;
-                    }
-                    else if (controlBlock.transform.position.x > center.x + 0.5f && controlBlock.transform.position.y > center.y - 0.6f)
-                    {
-                        controlBlock.transform.position += Vector3.down * 0.66f;
-                    }
-                    #endregion
 
                     // Shifts the piece back inside the walls or below the top after a cell ends up
                     // outside. Later cells in this loop then turn around the updated center.
@@ -516,9 +500,7 @@ public class Control : MonoBehaviour
                     {
                         foreach (Transform controlBlock2 in controlBlocks.transform)
                         {
-                            #region
                             controlBlock2.transform.position += Vector3.right * 0.66f;
-                            #endregion
                         }
                         UpdateCenter();
                     }
@@ -526,9 +508,7 @@ public class Control : MonoBehaviour
                     {
                         foreach (Transform controlBlock2 in controlBlocks.transform)
                         {
-                            #region
                             controlBlock2.transform.position += Vector3.left * 0.66f;
-                            #endregion
                         }
                         UpdateCenter();
                     }
@@ -536,9 +516,7 @@ public class Control : MonoBehaviour
                     {
                         foreach (Transform controlBlock2 in controlBlocks.transform)
                         {
-                            #region
                             controlBlock2.transform.position += Vector3.down * 0.66f;
-                            #endregion
                         }
                         UpdateCenter();
                     }
@@ -563,9 +541,7 @@ public class Control : MonoBehaviour
             {
                 foreach (Transform controlBlock in controlBlocks.transform)
                 {
-                    #region
                     RaycastHit2D hit = Physics2D.Raycast(controlBlock.transform.position, Vector2.down, 0.66f, LayerMask.GetMask("Static"));
-                    #endregion
 
                     if (hit&&hit.transform.gameObject.layer==7)
                     {
