@@ -300,21 +300,19 @@ public class Control : MonoBehaviour
         // around child 1.
         if (Input.GetKeyDown(KeyCode.UpArrow) && controlBlocks.transform.childCount > 0)
         {
-            string currentBlockStatus="";
+            string currentBlockStatus=controlBlocks.transform.GetChild(0).transform.gameObject.name;
 
-            currentBlockStatus=controlBlocks.transform.GetChild(0).transform.gameObject.name;
-
-            if (currentBlockStatus[0].ToString() == "R")
+            if (currentBlockStatus[0] == 'R')
             {
                 return;
             }
-            if (currentBlockStatus[0].ToString() == "G")
+            if (currentBlockStatus[0] == 'G')
             {
                 // This local value shadows the center field, so the G states always rotate about
                 // child 1's current position.
-                Vector3 center = controlBlocks.transform.GetChild(1).transform.position; ;
+                Vector3 center = controlBlocks.transform.GetChild(1).transform.position;
 
-                if (currentBlockStatus[1].ToString() == "9")
+                if (currentBlockStatus[1] == '9')
                 {
                     // Zero-length casts test the target cell points a quarter cell up and right of
                     // each cell center for static cells. The piece moves, and the state name moves
@@ -330,7 +328,7 @@ public class Control : MonoBehaviour
                         controlBlocks.transform.GetChild(0).transform.gameObject.name = "G8";
                     }
                 }
-                else if (currentBlockStatus[1].ToString() == "8")
+                else if (currentBlockStatus[1] == '8')
                 {
                     RaycastHit2D hit1 = Physics2D.Raycast(center + new Vector3(0.66f, 0, 0) + new Vector3(0.25f, 0.25f, 0), new Vector2(-0.5f, -0.5f), 0, LayerMask.GetMask("Static"));
                     RaycastHit2D hit2 = Physics2D.Raycast(center + new Vector3(1.32f, 0, 0) + new Vector3(0.25f, 0.25f, 0), new Vector2(-0.5f, -0.5f), 0, LayerMask.GetMask("Static"));
@@ -343,7 +341,7 @@ public class Control : MonoBehaviour
                         controlBlocks.transform.GetChild(0).transform.gameObject.name = "G7";
                     }
                 }
-                else if (currentBlockStatus[1].ToString() == "7")
+                else if (currentBlockStatus[1] == '7')
                 {
                     RaycastHit2D hit1 = Physics2D.Raycast(center + new Vector3(0, 0.66f, 0) + new Vector3(0.25f, 0.25f, 0), new Vector2(-0.5f, -0.5f), 0, LayerMask.GetMask("Static"));
                     RaycastHit2D hit2 = Physics2D.Raycast(center + new Vector3(0, -1.32f, 0) + new Vector3(0.25f, 0.25f, 0), new Vector2(-0.5f, -0.5f), 0, LayerMask.GetMask("Static"));
@@ -458,8 +456,6 @@ public class Control : MonoBehaviour
             {
                 if (controlBlock.GetSiblingIndex()!=1)
                 {
-                    Vector3 controlBlockVector=controlBlock.transform.position;
-
                     if (controlBlock.transform.position.x < center.x + 0.6f && controlBlock.transform.position.y > center.y + 0.6f)
                     {
                         controlBlock.transform.position += Vector3.right * 0.66f;
@@ -691,7 +687,7 @@ public class Control : MonoBehaviour
     /// </summary>
     private void Begin()
     {
-        if(sound[3].isPlaying==true)
+        if (sound[3].isPlaying)
         {
             return;
         }
