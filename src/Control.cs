@@ -15,7 +15,7 @@ public class Control : MonoBehaviour
 {
     private int Score = 0;
     private int Level = 1;
-    private int LevelValue = 1;
+    private int SpeedLevel = 1;
     private int Destroys = 0;
 
     public GameObject[] blocks;
@@ -42,7 +42,7 @@ public class Control : MonoBehaviour
     private int LeftPressed;
     private int RightPressed;
     private int DownPressed;
-    private int Pressed;
+    private int RepeatDelay;
 
     [SerializeField]
     private Vector2 center;
@@ -186,12 +186,12 @@ public class Control : MonoBehaviour
         // DestroyLine.
         if (Input.GetKeyDown("w"))
         { 
-            float i = 6.785f;
+            float y = 6.785f;
             for (int j = 0; j < 21; j++)
             {
-                line = Physics2D.RaycastAll(new Vector2(-3.5f, i), Vector3.right, 7, LayerMask.GetMask("Static"));
+                line = Physics2D.RaycastAll(new Vector2(-3.5f, y), Vector3.right, 7, LayerMask.GetMask("Static"));
                 print(line.Length);
-                i -= 0.66f;
+                y -= 0.66f;
             }
         }
 
@@ -210,18 +210,19 @@ public class Control : MonoBehaviour
     }
 
     /// <summary>
-    /// Auto-repeat: while Pressed is 4 the first step comes after 4 frames held; after that Pressed
-    /// becomes 8, so repeats come every 8 frames. Letting go of both arrows resets Pressed to 4.
+    /// Auto-repeat: while RepeatDelay is 4 the first step comes after 4 frames held; after that
+    /// RepeatDelay becomes 8, so repeats come every 8 frames. Letting go of both arrows resets
+    /// RepeatDelay to 4.
     /// </summary>
     private void Movement()
     {
         if (Input.GetKey(KeyCode.LeftArrow))
         {
             LeftPressed++;
-            bool canMove = LeftPressed >= Pressed;
-            if (canMove && Pressed == 4)
+            bool canMove = LeftPressed >= RepeatDelay;
+            if (canMove && RepeatDelay == 4)
             {
-                Pressed = 8;
+                RepeatDelay = 8;
             }
 
             foreach (Transform controlBlock in controlBlocks.transform)
@@ -250,10 +251,10 @@ public class Control : MonoBehaviour
             else if (Input.GetKey(KeyCode.RightArrow))
             {
                 RightPressed++;
-                bool canMove = RightPressed >= Pressed;
-                if (canMove && Pressed == 4)
+                bool canMove = RightPressed >= RepeatDelay;
+                if (canMove && RepeatDelay == 4)
                 {
-                    Pressed = 8;
+                    RepeatDelay = 8;
                 }
 
                 foreach (Transform controlBlock in controlBlocks.transform)
@@ -279,7 +280,7 @@ public class Control : MonoBehaviour
             }
             else
             {
-                Pressed = 4;
+                RepeatDelay = 4;
             }
 
         if (Input.GetKey(KeyCode.DownArrow))
@@ -577,12 +578,12 @@ public class Control : MonoBehaviour
 
             while (respawnList1.Count < 6)
             {
-                int respawnList = Random.Range(0, 7);
-                while (respawnList1.Contains(respawnList))
+                int blockIndex = Random.Range(0, 7);
+                while (respawnList1.Contains(blockIndex))
                 {
-                    respawnList = Random.Range(0, 7);
+                    blockIndex = Random.Range(0, 7);
                 }
-                respawnList1.Add(respawnList);
+                respawnList1.Add(blockIndex);
             }
 
             if (respawnList1[0] == 0)
@@ -617,12 +618,12 @@ public class Control : MonoBehaviour
             // A spawn cell that overlaps a static cell ends the game. The spawn shape is lifted
             // one row and the final numbers and best results are shown. xlist aliases the
             // serialized shape array, so the lift changes that array itself.
-            foreach (var xlists in xlist)
+            foreach (var cellPosition in xlist)
             {
-                if (Physics2D.Raycast(xlists+ new Vector3(0.25f,0.25f,0), new Vector2(-1, -1), 0.5f, LayerMask.GetMask("Static")))
+                if (Physics2D.Raycast(cellPosition+ new Vector3(0.25f,0.25f,0), new Vector2(-1, -1), 0.5f, LayerMask.GetMask("Static")))
                 {
                     int i = 0;
-                    foreach (var xlists2 in xlist)
+                    foreach (var cell in xlist)
                     {
                         xlist[i] += Vector3.up * 0.66f;
                         i++;
@@ -657,11 +658,11 @@ public class Control : MonoBehaviour
                 }
             }
 
-            foreach (var xlists2 in xlist)
+            foreach (var cellPosition in xlist)
             {
-                GameObject block1 = Instantiate(blocks[respawnList1[0]], xlists2, transform.rotation);
+                GameObject block1 = Instantiate(blocks[respawnList1[0]], cellPosition, transform.rotation);
                 block1.transform.parent = controlBlocks.transform;
-                block1.transform.localPosition = xlists2;
+                block1.transform.localPosition = cellPosition;
                 // Cells above y = 7 are dropped, so a piece spawned on game over may be partly
                 // visible.
                 if (block1.transform.position.y > 7)
@@ -702,17 +703,17 @@ public class Control : MonoBehaviour
     /// </summary>
     private void DestroyLine()
     {
-        float i = 6.785f;
-        int Ratio=0;
+        float y = 6.785f;
+        int Bonus=0;
 
         for (int j = 0; j < 21; j++)
         {
-            line = Physics2D.RaycastAll(new Vector2(-3.5f, i), Vector3.right, 7, LayerMask.GetMask("Static"));
+            line = Physics2D.RaycastAll(new Vector2(-3.5f, y), Vector3.right, 7, LayerMask.GetMask("Static"));
             if (line.Length > 9)
             {
-                foreach (var line1 in line)
+                foreach (var hit in line)
                 {
-                    Destroy(line1.transform.gameObject);
+                    Destroy(hit.transform.gameObject);
                 }
 
                 Instantiate(FadeEffect, new Vector3(0, line[0].transform.position.y, 0), transform.rotation);
@@ -722,41 +723,41 @@ public class Control : MonoBehaviour
                     // Cells in the cleared row are still children here, because Destroy only takes
                     // effect at the end of the frame. They move with the rest. Since the scan
                     // continues downward, rows that drop are not scanned again.
-                    if (staticBlocksElement.transform.position.y >= i)
+                    if (staticBlocksElement.transform.position.y >= y)
                     {
                         staticBlocksElement.transform.position -= Vector3.up * 0.66f;
                     }
                 }
 
-                if (Ratio == 0)
+                if (Bonus == 0)
                 {
-                    Ratio = 250;
+                    Bonus = 250;
                 }
                 else
                 {
-                    Ratio += Ratio;
+                    Bonus += Bonus;
                 }
             }
-            i -= 0.66f;
+            y -= 0.66f;
         }
 
-        if (Ratio > 0)
+        if (Bonus > 0)
         {
-            Score += Ratio;
+            Score += Bonus;
 
-            if (Ratio == 250)
+            if (Bonus == 250)
             {
                 Destroys++;
             }
-            else if (Ratio == 500)
+            else if (Bonus == 500)
             {
                 Destroys+=2;
             }
-            else if (Ratio == 1000)
+            else if (Bonus == 1000)
             {
                 Destroys += 3;
             }
-            else if (Ratio > 1000)
+            else if (Bonus > 1000)
             {
                 Destroys += 4;
             }
@@ -765,25 +766,25 @@ public class Control : MonoBehaviour
             // time.
             Level = Destroys / 4 + 1;
 
-            while (LevelValue != Level)
+            while (SpeedLevel != Level)
             {
                 Speed *= 0.9f;
-                LevelValue = Level;
+                SpeedLevel = Level;
             }
 
             scoretext.text = "Score : " + Score;
             destroytext.text = "Destroy : " + Destroys;
             leveltext.text = "Level : " + Level;
 
-            if (Ratio == 250)
+            if (Bonus == 250)
             {
                 sound[0].Play();
             }
-            else if (Ratio == 500 || Ratio == 1000)
+            else if (Bonus == 500 || Bonus == 1000)
             {
                 sound[1].Play();
             }
-            else if (Ratio > 1500)
+            else if (Bonus > 1500)
             {
                 sound[2].Play();
             }

@@ -6,13 +6,13 @@ using UnityEngine;
 /// </summary>
 public class DestroyObject : MonoBehaviour
 {
-    int AATime=0;
+    int FrameCount=0;
     public int SurvriseTime=60;
     // Update is called once per frame
     void Update()
     {
-        AATime++;
-        if (AATime > SurvriseTime)
+        FrameCount++;
+        if (FrameCount > SurvriseTime)
         {
             Destroy(this.gameObject);
         }

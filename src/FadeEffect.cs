@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class FadeEffect : MonoBehaviour
 {
-    int ATime = 0;
+    int StepCount = 0;
     public int ShowTime = 10;
     SpriteRenderer sprite;
     float size;
@@ -19,13 +19,13 @@ public class FadeEffect : MonoBehaviour
     }
     private void FixedUpdate()
     {
-        ATime++;
+        StepCount++;
 
-        if(ATime < ShowTime)
+        if(StepCount < ShowTime)
         {
             return;
         }
-        else if(ATime >= ShowTime)
+        else if(StepCount >= ShowTime)
         {
             sprite.enabled = true;
         }
