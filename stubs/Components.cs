@@ -69,10 +69,6 @@ namespace UnityEngine.SceneManagement
     }
 }
 
-namespace UnityEngine.Rendering
-{
-}
-
 namespace TMPro
 {
     public class TextMeshProUGUI : UnityEngine.Component
